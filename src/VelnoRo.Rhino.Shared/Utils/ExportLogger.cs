@@ -89,7 +89,7 @@ namespace VelnoRo.Rhino.Utils
             sb.AppendLine($"  Time: {DateTime.Now:yyyy-MM-dd HH:mm:ss}");
             sb.AppendLine($"  Project: {projectName}");
             sb.AppendLine($"  View: {viewName}");
-            sb.AppendLine("  Plugin: Allenor Rhino Exporter v4.0");
+            sb.AppendLine($"  Plugin: Allenor Rhino Exporter v{AllenorPlugin.Version}");
             sb.AppendLine($"  Runtime: {Environment.Version}");
             sb.AppendLine($"  OS: {Environment.OSVersion}");
             sb.AppendLine($"  Machine: {Environment.MachineName}");
