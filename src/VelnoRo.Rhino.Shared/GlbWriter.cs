@@ -11,7 +11,6 @@ using SharpGLTF.Memory;
 using SharpGLTF.Schema2;
 using GltfMaterial = SharpGLTF.Schema2.Material;
 using Material = Rhino.DocObjects.Material;
-using Mesh = Rhino.Geometry.Mesh;
 
 namespace VelnoRo.Rhino
 {
