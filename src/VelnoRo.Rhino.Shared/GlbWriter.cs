@@ -31,7 +31,7 @@ namespace VelnoRo.Rhino
             foreach (var obj in doc.Objects)
             {
                 var meshes = (obj is MeshObject meshObject ? new[] { meshObject.MeshGeometry } : obj.GetMeshes(MeshType.Render))
-                    .Where(m => m != null && m.Faces.Count > 0).ToList();
+                    .Where(m => m.Faces.Count > 0).ToList();
                 if (meshes.Count == 0) continue;
 
                 var material = UseMaterial(model, materials, obj.GetMaterial(true));

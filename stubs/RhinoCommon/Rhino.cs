@@ -43,7 +43,7 @@ namespace Rhino
         {
             if (echo)
                 WriteLine($"Command: {script}");
-            return Command.Run(script.Trim());
+            return Command.Run(script);
         }
     }
 
@@ -81,7 +81,7 @@ namespace Rhino.Display
 
     public class RhinoViewport
     {
-        public string Name { get; set; } = "Perspective";
+        public string Name { get; } = "Perspective";
     }
 }
 
