@@ -1,7 +1,5 @@
-using System;
 using Rhino;
 using Rhino.PlugIns;
-using VelnoRo.Rhino.Utils;
 
 namespace VelnoRo.Rhino
 {
